@@ -49,7 +49,7 @@ public sealed class PrivacyFilter
     /// Matches the domain itself or any subdomain; the leading dot keeps "notyoutube.com" from
     /// matching "youtube.com".
     /// </summary>
-    private static bool HostMatches(string host, string domain)
+    internal static bool HostMatches(string host, string domain)
     {
         return host.Equals(domain, StringComparison.OrdinalIgnoreCase)
             || host.EndsWith("." + domain, StringComparison.OrdinalIgnoreCase);
