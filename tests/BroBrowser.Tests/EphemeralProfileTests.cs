@@ -19,7 +19,10 @@ public class EphemeralProfileTests
         var profile = EphemeralProfile.Create();
 
         Assert.False(Directory.Exists(leftover));
-        Assert.True(Directory.Exists(profile.Directory));
+        using (EphemeralProfile.Create()) // a second instance starts while this one runs
+        {
+            Assert.True(Directory.Exists(profile.Directory));
+        }
         Assert.Equal(Path.GetDirectoryName(leftover), Path.GetDirectoryName(profile.Directory));
         profile.Dispose();
         Assert.False(Directory.Exists(profile.Directory));

@@ -10,9 +10,14 @@ public sealed class EphemeralProfile : IDisposable
         "BroBrowser",
         "TemporaryProfiles");
 
-    private EphemeralProfile(string directory)
+    private const string LockFileName = "profile.lock";
+
+    private readonly FileStream _lock;
+
+    private EphemeralProfile(string directory, FileStream lockFile)
     {
         Directory = directory;
+        _lock = lockFile;
     }
 
     public string Directory { get; }
@@ -25,7 +30,10 @@ public sealed class EphemeralProfile : IDisposable
         // this session's profile. The "N" format gives 32 hex digits with no hyphens.
         var directory = Path.Combine(Root, Guid.NewGuid().ToString("N"));
         System.IO.Directory.CreateDirectory(directory);
-        return new EphemeralProfile(directory);
+        // Held open until Dispose, so that another instance's sweep leaves this profile alone.
+        var lockFile = new FileStream(
+            Path.Combine(directory, LockFileName), FileMode.CreateNew, FileAccess.ReadWrite, FileShare.None);
+        return new EphemeralProfile(directory, lockFile);
     }
 
     /// <summary>
@@ -34,6 +42,7 @@ public sealed class EphemeralProfile : IDisposable
     /// </summary>
     public void Dispose()
     {
+        _lock.Dispose();
         TryDelete(Directory);
     }
 
@@ -41,6 +50,27 @@ public sealed class EphemeralProfile : IDisposable
     {
         foreach (var directory in System.IO.Directory.EnumerateDirectories(Root))
         {
+            try
+            {
+                using (new FileStream(
+                    Path.Combine(directory, LockFileName), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                {
+                }
+            }
+            catch (FileNotFoundException)
+            {
+                // No lock file: nothing owns this folder.
+            }
+            catch (IOException)
+            {
+                // Locked by a running instance, or already gone.
+                continue;
+            }
+            catch (UnauthorizedAccessException)
+            {
+                continue;
+            }
+
             TryDelete(directory);
         }
     }
