@@ -39,8 +39,7 @@ public static class TrackingParameterSanitizer
         }
 
         // Removing every parameter leaves an empty query.
-        var builder = new UriBuilder(address) { Query = string.Join("&", cleanParts) };
-        return builder.Uri;
+        return new UriBuilder(address) { Query = string.Join("&", cleanParts) }.Uri;
     }
 
     private static string GetName(string queryPart)
